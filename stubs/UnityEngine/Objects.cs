@@ -39,7 +39,7 @@ namespace UnityEngine {
     }
 
     public static T FindObjectOfType<T>() where T : Object {
-      return GameObject.s_Scene.Where(gameObject => gameObject.activeSelf).SelectMany(gameObject => gameObject.m_Components).OfType<T>().FirstOrDefault();
+      return GameObject.ActiveComponents().OfType<T>().FirstOrDefault();
     }
   }
 
@@ -56,6 +56,10 @@ namespace UnityEngine {
       this.name = name;
       transform = new Transform { gameObject = this };
       s_Scene.Add(this);
+    }
+
+    internal static IEnumerable<Component> ActiveComponents() {
+      return s_Scene.Where(gameObject => gameObject.activeSelf).SelectMany(gameObject => gameObject.m_Components);
     }
 
     public T AddComponent<T>() where T : Component, new() {

@@ -49,7 +49,7 @@ namespace UnityEngine {
   public static class Physics {
     public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) {
       hitInfo = default;
-      foreach (Collider collider in GameObject.s_Scene.Where(gameObject => gameObject.activeSelf && (layerMask & 1 << gameObject.layer) != 0).SelectMany(gameObject => gameObject.m_Components).OfType<Collider>()) {
+      foreach (Collider collider in GameObject.ActiveComponents().OfType<Collider>().Where(collider => (layerMask & 1 << collider.gameObject.layer) != 0)) {
         Vector3 low = collider.transform.position - 0.5f * collider.transform.localScale;
         Vector3 high = collider.transform.position + 0.5f * collider.transform.localScale;
         float enter = float.NegativeInfinity;
