@@ -241,10 +241,10 @@ namespace SyleLia.Effects.Flares {
       float halfPixelWidth = pixelWidth * 0.5f;
       float halfPixelHeight = pixelHeight * 0.5f;
       float nearDistance = Mathf.Max(1.5f, m_Camera.nearClipPlane + k_NearOffset);
-      float halfHeight = 2f * nearDistance * Mathf.Tan(m_Camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-      float halfWidth = halfHeight * aspect;
-      float halfScreenWidth = halfWidth * 0.5f;
-      float halfScreenHeight = halfHeight * 0.5f;
+      float nearPlaneHeight = 2f * nearDistance * Mathf.Tan(m_Camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+      float nearPlaneWidth = nearPlaneHeight * aspect;
+      float halfScreenWidth = nearPlaneWidth * 0.5f;
+      float halfScreenHeight = nearPlaneHeight * 0.5f;
 
       int nActiveInstances = 0;
 
@@ -290,7 +290,7 @@ namespace SyleLia.Effects.Flares {
                   flarePosition = new Vector3(halfScreenWidth * screenPosition.x, halfScreenHeight * screenPosition.y, nearDistance);
                 }
 
-                Vector3 eyeSpaceScale = instanceStyle.fixedScale ? new Vector3(halfWidth / aspect, halfHeight, 1.0f) : Vector3.one;
+                Vector3 eyeSpaceScale = instanceStyle.fixedScale ? new Vector3(nearPlaneWidth / aspect, nearPlaneHeight, 1.0f) : Vector3.one;
                 float directOffsetCamera = Mathf.Max(0.0f, Vector3.Dot(-t.forward, cameraForward));
                 float scale = Mathf.Lerp(instanceStyle.distanceSizeMinMax.x, instanceStyle.distanceSizeMinMax.y, instanceStyle.distanceFunction.Evaluate(screenPosition.z));
 
