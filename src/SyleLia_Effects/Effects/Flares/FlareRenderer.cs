@@ -137,8 +137,6 @@ namespace SyleLia.Effects.Flares {
     public void AddFlare(Flare flare) {
       InitFlarePool();
 
-      bool flareInstantiated = false;
-
       for (int i = 0; i < m_FlarePool.Length; ++i) {
         FlareInstance[] flarePoolStyle = m_FlarePool[i];
 
@@ -163,8 +161,6 @@ namespace SyleLia.Effects.Flares {
 
               flarePoolStyle[j] = instance;
 
-              flareInstantiated = true;
-
               break;
             }
           }
@@ -176,8 +172,6 @@ namespace SyleLia.Effects.Flares {
 
     public void RemoveFlare(Flare flare) {
       InitFlarePool();
-
-      bool flareRemoved = false;
 
       for (int i = 0; i < m_FlarePool.Length; ++i) {
         FlareInstance[] flarePoolStyle = m_FlarePool[i];
@@ -201,8 +195,6 @@ namespace SyleLia.Effects.Flares {
               instance.active = false;
 
               flarePoolStyle[j] = instance;
-
-              flareRemoved = true;
 
               break;
             }
@@ -246,8 +238,6 @@ namespace SyleLia.Effects.Flares {
       float halfScreenWidth = nearPlaneWidth * 0.5f;
       float halfScreenHeight = nearPlaneHeight * 0.5f;
 
-      int nActiveInstances = 0;
-
       for (int i = 0; i < m_FlarePool.Length; ++i) {
         foreach (FlareInstance instance in m_FlarePool[i]) {
           if (instance.active) {
@@ -272,8 +262,6 @@ namespace SyleLia.Effects.Flares {
               }
 
               if (!occluded) {
-                ++nActiveInstances;
-
                 FlareStyle instanceStyle = instance.style;
 
                 Vector3 screenPosition = m_Camera.WorldToScreenPoint(position);
