@@ -141,9 +141,7 @@ namespace SyleLia.Effects.Flares {
         FlareInstance[] flarePoolStyle = m_FlarePool[i];
 
         if (flarePoolStyle[0].style.GetInstanceID() == flare.style.GetInstanceID()) {
-          int flarePoolJLength = flarePoolStyle.Length;
-
-          for (int j = 0; j < flarePoolJLength; ++j) {
+          for (int j = 0; j < flarePoolStyle.Length; ++j) {
             FlareInstance instance = flarePoolStyle[j];
 
             if (!instance.active) {
@@ -177,9 +175,7 @@ namespace SyleLia.Effects.Flares {
         FlareInstance[] flarePoolStyle = m_FlarePool[i];
 
         if (flarePoolStyle[0].style.GetInstanceID() == flare.style.GetInstanceID()) {
-          int flarePoolJLength = flarePoolStyle.Length;
-
-          for (int j = 0; j < flarePoolJLength; ++j) {
+          for (int j = 0; j < flarePoolStyle.Length; ++j) {
             FlareInstance instance = flarePoolStyle[j];
 
             if (instance.active && instance.transform.gameObject == flare.gameObject) {
