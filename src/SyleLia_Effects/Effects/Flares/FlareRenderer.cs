@@ -286,7 +286,7 @@ namespace SyleLia.Effects.Flares {
                   }
 
                   corePart.localPosition = flarePosition;
-                  corePart.localScale = (scale) * (eyeSpaceScale) * (Mathf.Lerp(instanceStyle.coreSizeMinMax.x, instanceStyle.coreSizeMinMax.y, instanceStyle.coreSizeFunction.Evaluate(directOffsetCamera)));
+                  corePart.localScale = scale * eyeSpaceScale * Mathf.Lerp(instanceStyle.coreSizeMinMax.x, instanceStyle.coreSizeMinMax.y, instanceStyle.coreSizeFunction.Evaluate(directOffsetCamera));
                 }
 
                 if (instance.beam != null) {
@@ -297,7 +297,7 @@ namespace SyleLia.Effects.Flares {
                   }
 
                   beamPart.localPosition = flarePosition;
-                  beamPart.localScale = (scale) * (eyeSpaceScale) * (Mathf.Lerp(instanceStyle.beamSizeMinMax.x, instanceStyle.beamSizeMinMax.y, instanceStyle.beamSizeFunction.Evaluate(directOffsetCamera)));
+                  beamPart.localScale = scale * eyeSpaceScale * Mathf.Lerp(instanceStyle.beamSizeMinMax.x, instanceStyle.beamSizeMinMax.y, instanceStyle.beamSizeFunction.Evaluate(directOffsetCamera));
                 }
               }
             }
